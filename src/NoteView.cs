@@ -244,7 +244,7 @@ public class NoteView : MonoBehaviour
             // Reloaded from SaveManager so that review works on the stored note after edits have
             // been saved by editState.OnEnd.
             loadedNote = SaveManager.Instance.GetNote(loadedNode.noteId);
-            reviewBoxes.Load(loadedNote, keepTopBox: true);
+            reviewBoxes.Load(loadedNote, loadPast: true);
             reviewMode.style.display = DisplayStyle.Flex;
             answerRating.style.display = DisplayStyle.Flex;
             questionCounter = 0;
