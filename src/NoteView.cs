@@ -202,10 +202,12 @@ public class NoteView : MonoBehaviour
         // buttons for modes
         root.Q<Button>("previous").clicked += () =>
         {
+            var counterBefore = questionCounter;
             ChangeCard(-1);
-            // Incremented even when ChangeCard clamped at 0, so pressing previous on the first
-            // card still makes the next rating be skipped.
-            rewindAmount++;
+            // Counted only when the card really stepped back, so previous on the first card does
+            // not make the next rating be skipped.
+            if (questionCounter < counterBefore)
+                rewindAmount++;
         };
         like.clicked += () =>
         {

@@ -890,8 +890,9 @@ public class Player : MonoBehaviour
             }
             else
             {
-                // A rejected shortcut returns both the link and the node to their pools.
-                // linkCreated was already added to linksList at press time.
+                // A rejected shortcut returns both the link and the node to their pools, and the
+                // link, added to linksList at press time, leaves the list.
+                linksList.Remove(linkCreated);
                 linksPool.Release(linkCreated);
                 nodesPool.Release((Node)itemDragged);
             }
