@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using IO.Swagger.Model;
 using UnityEngine;
 using Xunit;
@@ -213,6 +214,9 @@ public class JobTests : DeskTest
         Assert.Equal((14, 1), (folder.X, folder.Y));
         Assert.Equal(folder.Id, NodeAt(15, 2).Parent);
 
+        // Across the folder's edge the drop goes back; inside it, the folder becomes the parent.
+        Drag("6.5 6.5", "14.5 3.5");
+        Assert.Equal("A", NodeAt(6, 6).Title);
         Drag("6.5 6.5", "16.5 3.5");
         Assert.Equal(folder.Id, NodeAt(16, 3).Parent);
         Assert.DoesNotContain("\"A\"", Show());
@@ -312,6 +316,15 @@ public class JobTests : DeskTest
         screen = Run("click like\nshow");
         Assert.DoesNotContain("review-question", screen);
         Assert.Contains("Button like", screen);
+
+        // The last box dropped bursts the pile when the engine reports its collision with another box.
+        var grenade = Assert.Single(UnityEngine.Object.FindObjectsOfType<ReviewGrenade>());
+        var other = UnityEngine.Object.FindObjectsOfType<BoxCollider2D>().First(box => box.gameObject != grenade.gameObject);
+        typeof(ReviewGrenade).GetMethod("OnCollisionEnter2D", BindingFlags.Instance | BindingFlags.NonPublic)
+            .Invoke(grenade, new object[] { new Collision2D { collider = other } });
+        Run("wait 0.1");
+        Assert.False(UnityEngine.Object.FindObjectsOfType<EdgeCollider2D>().Single().enabled);
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<ReviewGrenade>());
 
         Run("click close");
         var note = Store.Notes[NodeAt(2, 2).NoteId];

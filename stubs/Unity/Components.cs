@@ -118,7 +118,7 @@ namespace UnityEngine
         public Vector2[] points { get; set; }
     }
 
-    public enum ForceMode2D { Force, Impulse }
+    public enum ForceMode2D { Impulse }
 
     public class Rigidbody2D : Component
     {

@@ -176,7 +176,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Delete = 127
+        None = 0, Return = 13, Delete = 127
     }
 
     public static class Input
@@ -203,7 +203,7 @@ namespace UnityEngine
         public static int height => 1080;
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Log, Exception }
 
     public static class Application
     {

@@ -149,7 +149,7 @@ namespace TMPro
     }
 }
 
-public enum LeanTweenType { linear, easeInOutQuad, easeInOutCubic, easeInOutSine }
+public enum LeanTweenType { easeInOutQuad, easeInOutCubic, easeInOutSine }
 
 public class LTDescr
 {

@@ -147,7 +147,7 @@ namespace UnityEngine.UIElements
 
     public class Toggle : BaseField<bool> { }
 
-    public enum ScrollerVisibility { Auto, AlwaysVisible, Hidden }
+    public enum ScrollerVisibility { AlwaysVisible }
 
     public class ScrollView : VisualElement
     {
@@ -157,9 +157,9 @@ namespace UnityEngine.UIElements
         public float elasticity { get; set; }
     }
 
-    public enum SelectionType { None, Single, Multiple }
-    public enum CollectionVirtualizationMethod { FixedHeight, DynamicHeight }
-    public enum ListViewReorderMode { Simple, Animated }
+    public enum SelectionType { Single }
+    public enum CollectionVirtualizationMethod { DynamicHeight }
+    public enum ListViewReorderMode { Animated }
 
     /// <summary>One item a entry of itemsSource, made by makeItem and bound by bindItem, inside its ScrollView.</summary>
     public class ListView : VisualElement
