@@ -14,12 +14,13 @@ public class Host
     readonly TextWriter output;
     readonly Scene scene;
 
-    /// <summary>Clears the engine and loads the scene anew, as a launch of the program.</summary>
+    /// <summary>Clears the engine, loads the scene anew and runs its first frame, as a launch of the program.</summary>
     public Host(TextWriter output)
     {
         this.output = output;
         Engine.Reset();
         scene = Scene.Load();
+        Engine.Frame(FrameTime);
     }
 
     static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);
