@@ -117,7 +117,7 @@ namespace UnityEngine
         public static void Key(KeyCode key)
         {
             Input.keysDown.Add(key);
-            if (Focused is TMP_InputField field && key == KeyCode.Return)
+            if (Focused is TMP_InputField && key == KeyCode.Return)
                 SetFocus(null);
             else if (Focused is VisualElement element)
                 element.SendEvent(new KeyDownEvent { keyCode = key });
