@@ -182,11 +182,12 @@ public class Folder : DeskItem
         Debug.Log(string.Format("Folder {0} LookDown()", id));
         items.ForEach(item =>
         {
-            // Detaches the item from its previous parent's list, so it appears in only one
-            // folder's list.
+            // Detaches the item from its previous parent's list and saves that parent, so it
+            // appears in only one folder's list.
             if (item.folder is not null && this != item.folder)
             {
                 item.folder.items.Remove(item);
+                SaveManager.Instance.Update(item.folder);
             }
             item.folder = this;
             SaveManager.Instance.Update(item);

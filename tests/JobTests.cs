@@ -112,7 +112,7 @@ public class JobTests : DeskTest
         var inner = Desk.Folders.Single(f => f.Id != outer.Id);
         Assert.Equal((3, 3, 3, 3), (inner.X, inner.Y, inner.SizeX, inner.SizeY));
         Assert.Equal(outer.Id, inner.Parent);
-        Assert.Contains(inner.Id, Desk.Folders.Single(f => f.Id == outer.Id).Children);
+        Assert.Equal(new[] { inner.Id }, Desk.Folders.Single(f => f.Id == outer.Id).Children);
         Assert.Equal(new[] { NodeAt(4, 4).Id }, inner.Children);
         Assert.Equal(inner.Id, NodeAt(4, 4).Parent);
 
