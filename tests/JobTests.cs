@@ -240,7 +240,7 @@ public class JobTests : DeskTest
         var screen = Run("click title\ntype Renamed\nclick close\nshow");
         Assert.Contains("Node \"Renamed\" (2, 2)", screen);
         Assert.Contains("Node \"Renamed\" (5, 2)", screen);
-        Assert.Equal("Renamed", NodeAt(2, 2).Title);
+        Assert.Equal(("Renamed", "Renamed"), (NodeAt(2, 2).Title, NodeAt(5, 2).Title));
     }
 
     [Fact]

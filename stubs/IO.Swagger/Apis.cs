@@ -87,7 +87,13 @@ public class DesksApi : IApiAccessor
         return Out(s, node);
     });
 
-    public void DesksDeskIdNodesIdPut(string deskId, string id, NodeDTO body) => Write(this, deskId, (s, d) => Fill(FindNode(d, id), Need(body)));
+    // A shortcut keeps its source's title.
+    public void DesksDeskIdNodesIdPut(string deskId, string id, NodeDTO body) => Write(this, deskId, (s, d) =>
+    {
+        Node node = Fill(FindNode(d, id), Need(body));
+        d.Nodes.FindAll(n => n.LinkedFrom == id).ForEach(n => n.Title = node.Title);
+        return node;
+    });
 
     public void DesksDeskIdNodesIdDelete(string deskId, string id) => Write(this, deskId, (s, d) =>
     {
