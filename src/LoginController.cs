@@ -45,7 +45,8 @@ public class LoginController : MonoBehaviour
 
         emailField.RegisterCallback<KeyDownEvent>(evt =>
         {
-            if (evt.keyCode == KeyCode.Return)
+            // Return sends only while send-email is enabled, so it keeps the same cooldown.
+            if (evt.keyCode == KeyCode.Return && sendEmail.enabledInHierarchy)
             {
                 HandleEmail();
             }

@@ -398,6 +398,8 @@ public class JobTests : DeskTest
         Assert.Contains("TextField email-field", Run("click SettingsButton\nclick logout\nshow"));
         Assert.Equal("", PlayerPrefs.GetString("email"));
 
+        // Another code can be asked for once send-email's cooldown is over.
+        Run("wait 5");
         Login();
         Run("move 0 0\ndown 2\nmove 3 0\nup 2\nclick SettingsButton\nclick exit");
         Assert.True(Engine.QuitRequested);
