@@ -32,8 +32,9 @@ public class ReviewBoxes : MonoBehaviour
         points = new Vector2[4];
         camera = Camera.main;
 
-        // Pool has no collection check and caps at maxObjects; release hides the object and strips
-        // any ReviewGrenade so reused boxes start plain.
+        // Pool has no collection check and caps at maxObjects; get clears the velocities a reused
+        // body kept, and release hides the object and strips any ReviewGrenade so reused boxes
+        // start plain and at rest.
         pool = new ObjectPool<Rigidbody2D>(() =>
             {
                 return Instantiate(reviewPrefab, Vector3.zero, Quaternion.identity);
@@ -41,6 +42,8 @@ public class ReviewBoxes : MonoBehaviour
             item =>
             {
                 item.gameObject.SetActive(true);
+                item.velocity = Vector2.zero;
+                item.angularVelocity = 0f;
             }, 
             item =>
             {

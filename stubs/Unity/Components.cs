@@ -124,6 +124,8 @@ namespace UnityEngine
     {
         public bool isKinematic { get; set; }
         public bool simulated { get; set; } = true;
+        public Vector2 velocity { get; set; }
+        public float angularVelocity { get; set; }
         public void AddForce(Vector2 force, ForceMode2D mode) { }
         public void AddTorque(float torque, ForceMode2D mode) { }
     }
