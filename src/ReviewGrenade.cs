@@ -15,11 +15,13 @@ public class ReviewGrenade : MonoBehaviour
 
     private void OnCollisionEnter2D(Collision2D collision)
     {
-        // Bursts only on touching another box tagged ReviewBox, then reverts to a plain box so it
-        // cannot fire twice.
-        if (collision.collider.CompareTag("ReviewBox"))
+        // Bursts only on touching another box tagged ReviewBox, then reverts to a plain box. Destroy
+        // waits for the frame's end, so reviewBoxes is cleared to stop a second contact in the same
+        // step from firing it twice.
+        if (reviewBoxes != null && collision.collider.CompareTag("ReviewBox"))
         {
             reviewBoxes.Explode();
+            reviewBoxes = null;
             Cleanup();
         }
     }
