@@ -143,7 +143,7 @@ public class Folder : DeskItem
     public void OnDestroy()
     {
         RemoveCameraZoomEvent();
-        inputField.onDeselect.RemoveListener(OnInputLoseFocus);
+        inputField.onEndEdit.RemoveListener(OnInputLoseFocus);
     }
 
     public override void PostRelease()
