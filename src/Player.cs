@@ -824,8 +824,8 @@ public class Player : MonoBehaviour
         if (folderCreated != null && !continuousRMB)
         {
             cursor.gameObject.SetActive(true);
-            bool valid = !folderCreated.ValidCreate();
-            if (valid)
+            bool invalid = !folderCreated.ValidCreate();
+            if (invalid)
             {
                 foldersPool.Release(folderCreated);
             }
@@ -839,7 +839,7 @@ public class Player : MonoBehaviour
 
             // A new note is only made when the right click created no folder and the mouse never
             // widened the rectangle.
-            createDeskItemAfter = !folderCreationIntended && valid;
+            createDeskItemAfter = !folderCreationIntended && invalid;
             folderCreationIntended = false;
         }
 
