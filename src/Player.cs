@@ -77,14 +77,14 @@ public class Player : MonoBehaviour
     private Folder folderRescaled;
     private Vector2 rescaledFolderSize;
     private Vector2 rescaledFolderPosition;
-    private Vector2 rescalledFolderVertexOffset;
+    private Vector2 rescaledFolderVertexOffset;
     private bool topEdge;
     private bool bottomEdge;
     private bool leftEdge;
     private bool rightEdge;
     private float minHeight;
     private float minWidth;
-    private Rect resclaledFolderBoundingRect;
+    private Rect rescaledFolderBoundingRect;
 
     private bool continuousLMB;
     private bool continuousRMB;
@@ -491,13 +491,13 @@ public class Player : MonoBehaviour
             // the same proportion. With size 10, wheel 1 and speed 0.1, rawZoom is 1 and the new
             // size is 9.
             float rawZoom = Input.mouseScrollDelta.y * zoomScrollSpeed * camera.orthographicSize;
-            float nextOrtographicSize = camera.orthographicSize - rawZoom;
+            float nextOrthographicSize = camera.orthographicSize - rawZoom;
 
             // The world point under the mouse is sampled before and after the size change, and the
             // camera shifts by the difference. The point under the cursor stays put, so zoom
             // centres on the mouse rather than the screen centre.
             var mousePositionBefore = camera.ScreenToWorldPoint(Input.mousePosition);
-            camera.orthographicSize = Mathf.Clamp(nextOrtographicSize, MinOrthographicSize, MaxOrthographicSize);
+            camera.orthographicSize = Mathf.Clamp(nextOrthographicSize, MinOrthographicSize, MaxOrthographicSize);
             var mousePositionAfter = camera.ScreenToWorldPoint(Input.mousePosition);
 
             var deltaMousePosition = mousePositionBefore - mousePositionAfter;
@@ -708,30 +708,30 @@ public class Player : MonoBehaviour
                 maxCorner.x += 1;
                 maxCorner.y += 1;
 
-                resclaledFolderBoundingRect = default(Rect);
-                resclaledFolderBoundingRect.min = minCorner;
-                resclaledFolderBoundingRect.max = maxCorner;
+                rescaledFolderBoundingRect = default(Rect);
+                rescaledFolderBoundingRect.min = minCorner;
+                rescaledFolderBoundingRect.max = maxCorner;
 
                 if (topEdge)
                 {
                     // Minimum size is measured from the fixed opposite edge to the far side of the
                     // children, never below 3. With the folder at y 0 and rect yMax 6, the top
                     // edge cannot shrink below height 6.
-                    minHeight = Mathf.Max(3f, resclaledFolderBoundingRect.yMax - rescaledFolderPosition.y);
+                    minHeight = Mathf.Max(3f, rescaledFolderBoundingRect.yMax - rescaledFolderPosition.y);
                 }
                 if (rightEdge)
                 {
-                    minWidth = Mathf.Max(3f, resclaledFolderBoundingRect.xMax - rescaledFolderPosition.x);
+                    minWidth = Mathf.Max(3f, rescaledFolderBoundingRect.xMax - rescaledFolderPosition.x);
                 }
                 if (leftEdge)
                 {
                     // When dragging the left edge the right side stays fixed. Folder x 0, width
                     // 10, rect xMin 4 gives min width 6.
-                    minWidth = Mathf.Max(3f, rescaledFolderPosition.x + rescaledFolderSize.x - resclaledFolderBoundingRect.xMin); // also crude
+                    minWidth = Mathf.Max(3f, rescaledFolderPosition.x + rescaledFolderSize.x - rescaledFolderBoundingRect.xMin); // also crude
                 }
                 if (bottomEdge)
                 {
-                    minHeight = Mathf.Max(3f, rescaledFolderPosition.y + rescaledFolderSize.y - resclaledFolderBoundingRect.yMin); // crude but works
+                    minHeight = Mathf.Max(3f, rescaledFolderPosition.y + rescaledFolderSize.y - rescaledFolderBoundingRect.yMin); // crude but works
                 }
             }
         }
@@ -807,7 +807,7 @@ public class Player : MonoBehaviour
             // Size is the absolute span plus one cell and position is the lower-left of the span,
             // so dragging in any direction works. Start (3,4) with cursor (1,6) gives delta
             // (-2,2), size (3,3) and position (1,4).
-            Vector2 gridDelta = (Vector2)(cursorGridPosition - startHoldMouseGridPosition) + rescalledFolderVertexOffset;
+            Vector2 gridDelta = (Vector2)(cursorGridPosition - startHoldMouseGridPosition) + rescaledFolderVertexOffset;
             Vector2 newSize = new Vector2(Math.Abs(gridDelta.x) + 1, Mathf.Abs(gridDelta.y) + 1);
             Vector2 positionShift = new Vector2(Mathf.Min(0, gridDelta.x), Mathf.Min(0, gridDelta.y));
             Vector2 newPosition = (Vector2)startHoldMouseGridPosition + positionShift;
