@@ -19,10 +19,8 @@ public abstract class DeskItem : MonoBehaviour
     private static float colliderPadding = 0;
     private static float rendererPadding = 0.1f;
 
-    // Implement getter and setter
     public string id { get; set; }
     
-    // Implement methods
     public void Select()
     {
         selectionRenderer.enabled = true;

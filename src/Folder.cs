@@ -46,7 +46,6 @@ public class Folder : DeskItem
     }
     
     
-    // Implement getters and setters
     public System.Collections.Generic.List<DeskItem> items { get; set; }
     public string Title
     {
@@ -90,7 +89,6 @@ public class Folder : DeskItem
         }
     }
 
-    // Implement methods
     private void OnInputLoseFocus(string arg0)
     {
         // End-edit events on an inactive folder are ignored.
