@@ -225,7 +225,7 @@ public class GameModeManager : MonoBehaviour
             return false;
         try
         {
-            MailAddress m = new MailAddress(value);
+            new MailAddress(value);
             return true;
         }
         catch (FormatException)

@@ -91,7 +91,7 @@ public class NoteView : MonoBehaviour
                 // left without a blank card to type into.
                 if (i != loadedNote.Cards.Count - 1)
                 {
-                    loadedNote.Cards.RemoveAt((int)i);
+                    loadedNote.Cards.RemoveAt(i);
                     listView.RefreshItems();
                 }
                 Debug.Log("Cards.count: " + loadedNote.Cards.Count);

@@ -502,8 +502,7 @@ public class Player : MonoBehaviour
 
             var deltaMousePosition = mousePositionBefore - mousePositionAfter;
             var nextCameraPosition = camera.transform.position;
-            var nextCameraPositionCopy = new Vector3(nextCameraPosition.x + deltaMousePosition.x, nextCameraPosition.y + deltaMousePosition.y, nextCameraPosition.z);
-            camera.transform.position = nextCameraPositionCopy;
+            camera.transform.position = new Vector3(nextCameraPosition.x + deltaMousePosition.x, nextCameraPosition.y + deltaMousePosition.y, nextCameraPosition.z);
             UpdateFoldersLOD();
         }
 
@@ -859,7 +858,7 @@ public class Player : MonoBehaviour
             linkCreated.Renderer.SetPosition(0, sourceNode.Position + sourceNode.Size / 2);
             linkCreated.From = sourceNode;
             itemDragged = nodesPool.Get();
-            itemDragged.transform.position = (Vector3)hitNode.Position;
+            itemDragged.transform.position = hitNode.Position;
             itemDragged.transform.parent = deskTransform;
             itemDragged.Pickup(pos);
             ((Node)itemDragged).SetShortcutColor();
